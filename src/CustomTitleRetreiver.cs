@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using Finkit.ManicTime.Shared.Logging;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Plugins.CustomTitle.Resources;
+
+namespace Plugins.CustomTitle
+{
+    public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
+    {
+        readonly string contentDir;
+        readonly JumpListRecentFileRetriever jumpListRecentFileRetriever;
+        readonly CustomTitleFileWatcher fileWatcher;
+        List<(string ProcessName, Regex WindowTitle, string Title)> rules;
+        volatile bool rulesChanged = true;
+
+        public CustomTitleRetreiver(string assemblyDir, string contentDir, JumpListRecentFileRetriever jumpListRecentFileRetriever)
+        {
+            this.contentDir = contentDir;
+            this.jumpListRecentFileRetriever = jumpListRecentFileRetriever;
+
+            // The plug-in migrates or creates the rules file after this, so rules are read on the
+            // first GetDocument.
+            fileWatcher = new CustomTitleFileWatcher(GetLocalRulesFilePath());
+            fileWatcher.Changed += (sender, args) => rulesChanged = true;
+            fileWatcher.Start();
+        }
+
+        public string GetLocalRulesFilePath()
+        {
+            return Path.Combine(contentDir, Resource.CustomTitleRulesFileName);
+        }
+
+        public DocumentInfo GetDocument(string processName, string windowTitle)
+        {
+            if (rulesChanged)
+            {
+                // Cleared before reading, so a change during the read is read on the next call.
+                rulesChanged = false;
+                rules = ReadRules();
+            }
+
+            foreach (var rule in rules)
+            {
+                if (!string.Equals(rule.ProcessName, processName, StringComparison.OrdinalIgnoreCase))
+                    continue;
+                Match match = rule.WindowTitle.Match(windowTitle);
+                if (match.Success)
+                    return new DocumentInfo { Name = match.Result(rule.Title), Tooltip = jumpListRecentFileRetriever.GetRecentFile(windowTitle) };
+            }
+            return null;
+        }
+
+        List<(string ProcessName, Regex WindowTitle, string Title)> ReadRules()
+        {
+            var rules = new List<(string ProcessName, Regex WindowTitle, string Title)>();
+            try
+            {
+                if (File.Exists(GetLocalRulesFilePath()))
+                {
+                    foreach (XElement rule in XDocument.Load(GetLocalRulesFilePath()).Root.Elements("Rule"))
+                        rules.Add((rule.Attribute("ProcessName").Value, new Regex(rule.Attribute("WindowTitle").Value), rule.Attribute("Title").Value));
+                }
+            }
+            catch (Exception e)
+            {
+                ApplicationLog.WriteError(e);
+                rules.Clear();
+            }
+            return rules;
+        }
+
+        public void Dispose()
+        {
+            fileWatcher.Stop();
+        }
+    }
+}
