@@ -6,7 +6,6 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Plugins.CustomTitle.Example
 {
-    // Does the host's part: loads the plug-in, then answers one input line at a time.
     class Program
     {
         static void Main(string[] args)
@@ -20,7 +19,7 @@ namespace Plugins.CustomTitle.Example
             using (ServiceProvider provider = services.BuildServiceProvider())
             using (CustomTitlePlugin plugin = ActivatorUtilities.CreateInstance<CustomTitlePlugin>(provider))
             {
-                IDocumentRetreiver documentRetreiver = provider.GetRequiredService<IDocumentRetreiver>();
+                var documentRetreiver = provider.GetRequiredService<IDocumentRetreiver>();
                 string line;
                 while ((line = Console.ReadLine()) != null)
                 {
@@ -33,10 +32,7 @@ namespace Plugins.CustomTitle.Example
 
                     string[] parts = line.Split(new[] { '|' }, 2);
                     DocumentInfo document = documentRetreiver.GetDocument(parts[0], parts.Length > 1 ? parts[1] : "");
-                    if (document == null)
-                        Console.WriteLine("(no custom title)");
-                    else
-                        Console.WriteLine(document.Tooltip == null ? document.Name : document.Name + " | " + document.Tooltip);
+                    Console.WriteLine(document == null ? "(no custom title)" : document.Tooltip == null ? document.Name : document.Name + " | " + document.Tooltip);
                 }
             }
         }

@@ -40,7 +40,7 @@ namespace Plugins.CustomTitle
             {
                 // Cleared before reading, so a change during the read is read on the next call.
                 rulesChanged = false;
-                rules = ReadRules();
+                ReadRules();
             }
 
             foreach (var rule in rules)
@@ -54,7 +54,7 @@ namespace Plugins.CustomTitle
             return null;
         }
 
-        List<(string ProcessName, Regex WindowTitle, string Title)> ReadRules()
+        void ReadRules()
         {
             var rules = new List<(string ProcessName, Regex WindowTitle, string Title)>();
             try
@@ -70,7 +70,7 @@ namespace Plugins.CustomTitle
                 ApplicationLog.WriteError(e);
                 rules.Clear();
             }
-            return rules;
+            this.rules = rules;
         }
 
         public void Dispose()

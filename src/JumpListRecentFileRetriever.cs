@@ -24,7 +24,6 @@ namespace Plugins.CustomTitle
 
             lock (jumpLists)
             {
-                // Entry paths are Windows paths; the file name follows the last separator.
                 return Directory.GetFiles(folder, "*.automaticDestinations-ms")
                     .Select(Load)
                     .Where(jumpList => jumpList.AutomaticDestination != null)

@@ -42,7 +42,7 @@ namespace Finkit.ManicTime.Shared.AppSettings
         public IGlobalAppSettingsSnapshot GetSnapshot()
         {
             lock (values)
-                return new Snapshot(new Dictionary<string, object>(values));
+                return new Snapshot(values);
         }
 
         public IDisposable SafeSubscribe(Action<IGlobalAppSettingsSnapshot> subscriber)
@@ -64,19 +64,15 @@ namespace Finkit.ManicTime.Shared.AppSettings
                 subscriber(GetSnapshot());
         }
 
-        class Snapshot : IGlobalAppSettingsSnapshot
+        // A copy of the values at the moment it is taken.
+        class Snapshot : Dictionary<string, object>, IGlobalAppSettingsSnapshot
         {
-            readonly Dictionary<string, object> values;
-
-            public Snapshot(Dictionary<string, object> values)
-            {
-                this.values = values;
-            }
+            public Snapshot(Dictionary<string, object> values) : base(values) { }
 
             public T Get<T>(string key)
             {
                 object value;
-                return values.TryGetValue(key, out value) ? (T)value : default(T);
+                return TryGetValue(key, out value) ? (T)value : default(T);
             }
         }
 
@@ -115,8 +111,8 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
             ContentDir = contentDir;
         }
 
-        public string AssemblyDir { get; private set; }
-        public string ContentDir { get; private set; }
+        public string AssemblyDir { get; }
+        public string ContentDir { get; }
     }
 }
 
