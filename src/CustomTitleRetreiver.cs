@@ -57,11 +57,12 @@ namespace Plugins.CustomTitle
         void ReadRules()
         {
             var rules = new List<(string ProcessName, Regex WindowTitle, string Title)>();
+            string path = GetLocalRulesFilePath();
             try
             {
-                if (File.Exists(GetLocalRulesFilePath()))
+                if (File.Exists(path))
                 {
-                    foreach (XElement rule in XDocument.Load(GetLocalRulesFilePath()).Root.Elements("Rule"))
+                    foreach (XElement rule in XDocument.Load(path).Root.Elements("Rule"))
                         rules.Add((rule.Attribute("ProcessName").Value, new Regex(rule.Attribute("WindowTitle").Value), rule.Attribute("Title").Value));
                 }
             }
