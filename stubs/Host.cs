@@ -55,13 +55,15 @@ namespace Finkit.ManicTime.Shared.AppSettings
         public void Set(string key, object value)
         {
             Action<IGlobalAppSettingsSnapshot>[] current;
+            IGlobalAppSettingsSnapshot snapshot;
             lock (values)
             {
                 values[key] = value;
                 current = subscribers.ToArray();
+                snapshot = new Snapshot(values);
             }
             foreach (var subscriber in current)
-                subscriber(GetSnapshot());
+                subscriber(snapshot);
         }
 
         // A copy of the values at the moment it is taken.
