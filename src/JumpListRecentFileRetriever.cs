@@ -9,6 +9,7 @@ namespace Plugins.CustomTitle
     public class JumpListRecentFileRetriever
     {
         readonly Dictionary<string, AutomaticDestinationWithTimestamp> jumpLists = new Dictionary<string, AutomaticDestinationWithTimestamp>();
+        readonly string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Microsoft", "Windows", "Recent", "AutomaticDestinations");
         volatile bool isEnabled;
 
         public void SetIsEnabled(bool isEnabled)
@@ -18,7 +19,6 @@ namespace Plugins.CustomTitle
 
         public string GetRecentFile(string windowTitle)
         {
-            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Microsoft", "Windows", "Recent", "AutomaticDestinations");
             if (!isEnabled || !Directory.Exists(folder))
                 return null;
 
