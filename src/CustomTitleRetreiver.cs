@@ -21,9 +21,6 @@ namespace Plugins.CustomTitle
         {
             this.contentDir = contentDir;
             this.jumpListRecentFileRetriever = jumpListRecentFileRetriever;
-
-            // The plug-in migrates or creates the rules file after this, so rules are read on the
-            // first GetDocument.
             fileWatcher = new CustomTitleFileWatcher(GetLocalRulesFilePath());
             fileWatcher.Changed += (sender, args) => rulesChanged = true;
             fileWatcher.Start();
@@ -36,11 +33,14 @@ namespace Plugins.CustomTitle
 
         public DocumentInfo GetDocument(string processName, string windowTitle)
         {
-            if (rulesChanged)
+            lock (fileWatcher)
             {
-                // Cleared before reading, so a change during the read is read on the next call.
-                rulesChanged = false;
-                ReadRules();
+                if (rulesChanged)
+                {
+                    // Cleared before reading, so a change during the read is read on the next call.
+                    rulesChanged = false;
+                    ReadRules();
+                }
             }
 
             foreach (var rule in rules)
