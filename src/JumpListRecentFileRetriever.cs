@@ -8,6 +8,7 @@ namespace Plugins.CustomTitle
 {
     public class JumpListRecentFileRetriever
     {
+        static readonly char[] separators = { '\\', '/' };
         readonly Dictionary<string, AutomaticDestinationWithTimestamp> jumpLists = new Dictionary<string, AutomaticDestinationWithTimestamp>();
         readonly string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Microsoft", "Windows", "Recent", "AutomaticDestinations");
         volatile bool isEnabled;
@@ -28,7 +29,7 @@ namespace Plugins.CustomTitle
                     .Select(Load)
                     .Where(jumpList => jumpList.AutomaticDestination != null)
                     .SelectMany(jumpList => jumpList.AutomaticDestination.DestListEntries)
-                    .Where(entry => windowTitle.IndexOf(entry.Path.Substring(entry.Path.LastIndexOfAny(new[] { '\\', '/' }) + 1), StringComparison.OrdinalIgnoreCase) >= 0)
+                    .Where(entry => windowTitle.IndexOf(entry.Path.Substring(entry.Path.LastIndexOfAny(separators) + 1), StringComparison.OrdinalIgnoreCase) >= 0)
                     .OrderByDescending(entry => entry.LastModified)
                     .Select(entry => entry.Path)
                     .FirstOrDefault();
