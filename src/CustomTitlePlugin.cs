@@ -38,10 +38,10 @@ namespace Plugins.CustomTitle
 
         void WatchForSettingsChanges(IGlobalAppSettingsSnapshot snapshot)
         {
-            var ShowRecentFileInTooltip = snapshot.Get<bool?>("CustomTitle.RecentFileToolTip.Show");
+            var showRecentFileInTooltip = snapshot.Get<bool?>("CustomTitle.RecentFileToolTip.Show");
 
             // A missing setting (null) turns recent-file tooltips off.
-            jumpListRecentFileRetriever.SetIsEnabled(ShowRecentFileInTooltip.GetValueOrDefault());
+            jumpListRecentFileRetriever.SetIsEnabled(showRecentFileInTooltip.GetValueOrDefault());
         }
 
         void MigrateRules(string oldRulesFile, string currentRulesFile)
