@@ -18,10 +18,10 @@ namespace Plugins.CustomTitle
             // Built by hand so the same instance can be passed into CustomTitleRetreiver and also
             // registered.
             JumpListRecentFileRetriever jumpListRecentFileRetriever = new JumpListRecentFileRetriever();
-            CustomTitleRetreiver customTitleRetreiver = null;
 
             services.AddSingleton(jumpListRecentFileRetriever);
-            services.AddSingleton(customTitleRetreiver = new CustomTitleRetreiver(pluginContext.AssemblyDir, pluginContext.ContentDir, jumpListRecentFileRetriever));
+            CustomTitleRetreiver customTitleRetreiver = new CustomTitleRetreiver(pluginContext.AssemblyDir, pluginContext.ContentDir, jumpListRecentFileRetriever);
+            services.AddSingleton(customTitleRetreiver);
             // Registers the existing instance again under IDocumentRetreiver, so both lookups
             // resolve to one shared object rather than two.
             services.AddSingleton<IDocumentRetreiver>(customTitleRetreiver);
