@@ -18,8 +18,8 @@ namespace Plugins.CustomTitle
         private readonly string _fullPathTarget;
         private readonly string _fileName;
 
-        private readonly string _directoryAsTarget;
-        private readonly string _directoryContainingCurrentDirectory;
+        private readonly string _targetDirectory;
+        private readonly string _directoryContainingTargetDirectory;
 
         public event EventHandler Changed = delegate { };
 
@@ -29,11 +29,11 @@ namespace Plugins.CustomTitle
 
             this._fileName = Path.GetFileName(path);
 
-            this._directoryAsTarget = Path.GetDirectoryName(path);
+            this._targetDirectory = Path.GetDirectoryName(path);
 
             // Watching starts one level above the file's folder so that renames of that folder
             // itself are also seen.
-            this._directoryContainingCurrentDirectory = Path.GetDirectoryName(this._directoryAsTarget);
+            this._directoryContainingTargetDirectory = Path.GetDirectoryName(this._targetDirectory);
         }
 
         public void Start()
@@ -47,14 +47,14 @@ namespace Plugins.CustomTitle
                 try
                 {
                     // Directory watcher must be started first to detect when the first CustomTitle file will be created
-                    this._fswDirectory = new FileSystemWatcher(this._directoryContainingCurrentDirectory);
+                    this._fswDirectory = new FileSystemWatcher(this._directoryContainingTargetDirectory);
 
                     this._fswDirectory.Renamed += this.DirectoryRenamedHandler;
                     this._fswDirectory.IncludeSubdirectories = true;
 
                     this._fswDirectory.EnableRaisingEvents = true;
 
-                    this._fswFilename = new FileSystemWatcher(this._directoryContainingCurrentDirectory, this._fileName);
+                    this._fswFilename = new FileSystemWatcher(this._directoryContainingTargetDirectory, this._fileName);
 
                     this._fswFilename.Changed += this.Handler;
                     this._fswFilename.Created += this.Handler;
@@ -127,8 +127,8 @@ namespace Plugins.CustomTitle
         {
             // Signals when the folder is renamed away from or back to the target path with the
             // file present, or when the file itself is renamed away.
-            if (string.Compare(args.OldFullPath, this._directoryAsTarget, StringComparison.InvariantCultureIgnoreCase) == 0 && File.Exists(Path.Combine(args.FullPath, this._fileName)) ||
-                string.Compare(args.FullPath, this._directoryAsTarget, StringComparison.InvariantCultureIgnoreCase) == 0 && File.Exists(Path.Combine(args.FullPath, this._fileName)) ||
+            if (string.Compare(args.OldFullPath, this._targetDirectory, StringComparison.InvariantCultureIgnoreCase) == 0 && File.Exists(Path.Combine(args.FullPath, this._fileName)) ||
+                string.Compare(args.FullPath, this._targetDirectory, StringComparison.InvariantCultureIgnoreCase) == 0 && File.Exists(Path.Combine(args.FullPath, this._fileName)) ||
                 string.Compare(args.OldFullPath, this._fullPathTarget, StringComparison.InvariantCultureIgnoreCase) == 0
                 )
             {
