@@ -1,6 +1,4 @@
 using System;
-using Finkit.ManicTime.Shared.Logging;
-using JumpList;
 using JumpList.Automatic;
 
 namespace Plugins.CustomTitle
