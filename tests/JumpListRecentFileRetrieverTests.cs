@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using OpenMcdf;
+using Plugins.CustomTitle.Resources;
 using Xunit;
 using static Plugins.CustomTitle.Tests.CustomTitlePluginTests;
 
@@ -46,7 +47,7 @@ namespace Plugins.CustomTitle.Tests
             string folder = NewJumpListFolder(), dir = NewFolder();
             WriteJumpList(Path.Combine(folder, "a.automaticDestinations-ms"), (@"C:\docs\todo.txt", DateTime.Now), (@"C:\docs\plan.txt", DateTime.Now));
             WriteJumpList(Path.Combine(folder, "b.automaticDestinations-ms"), (@"C:\docs\readme.md", DateTime.Now));
-            File.WriteAllText(Path.Combine(dir, "CustomTitleRules.xml"), Rules);
+            File.WriteAllText(Path.Combine(dir, Resource.OldCustomTitleRulesFileName), Rules);
             var host = Start(dir, Path.Combine(dir, "content"));
             string Tooltip() => host.Retreiver.GetDocument("notepad", "plan.txt - Notepad").Tooltip;
 
